@@ -170,7 +170,7 @@ namespace UnityEngine
     }
 }
 
-// Archer_Agent.cs imports this namespace and uses nothing from it; it needs one type to exist
+// ArcherAgent.cs imports this namespace and uses nothing from it; it needs one type to exist
 namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
