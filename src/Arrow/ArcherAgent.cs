@@ -207,13 +207,13 @@ public class ArcherAgent : Agent
 
     public void ResetState()
     {
-        transform.localPosition = new Vector3(0, 0, 0);
+        transform.localPosition = Vector3.zero;
         transform.localRotation = Quaternion.Euler(90, 0, 0);
     }
 
     public Vector3 NormalizeTargetPosition(Vector3 position)
     {
-        Vector3 normalized = new Vector3(position.x / 30, position.y / 30, position.z - 200);
+        Vector3 normalized = new Vector3(position.x / 30, position.y / 30, position.z - ztarget);
         return normalized;
     }
     public override void CollectObservations(VectorSensor sensor)
