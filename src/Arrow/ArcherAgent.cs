@@ -213,8 +213,7 @@ public class ArcherAgent : Agent
 
     public Vector3 NormalizeTargetPosition(Vector3 position)
     {
-        Vector3 normalized = new Vector3(position.x / 30, position.y / 30, position.z - ztarget);
-        return normalized;
+        return new Vector3(position.x / 30, position.y / 30, position.z - ztarget);
     }
     public override void CollectObservations(VectorSensor sensor)
     {
@@ -232,9 +231,8 @@ public class ArcherAgent : Agent
 
     public override void OnActionReceived(ActionBuffers actions)
     {
-        Vector3 arrow_dir = new Vector3(actions.ContinuousActions[0], actions.ContinuousActions[1], (float)1 + actions.ContinuousActions[2]);
+        Vector3 arrow_dir = new Vector3(actions.ContinuousActions[0], actions.ContinuousActions[1], 1f + actions.ContinuousActions[2]);
         float angleZ = Mathf.Atan2(-arrow_dir.x, arrow_dir.z);
-        float angleX = Mathf.Atan2(-arrow_dir.y, arrow_dir.z);
         transform.localRotation = Quaternion.Euler(90, 0, angleZ * Mathf.Rad2Deg);
         Arrow.Shoot(arrow_dir);
     }
